@@ -28,10 +28,12 @@ public class LauncherTests
         using (Process process = Process.Start(start))
         {
             // a launcher that shows a message box waits for a click: kill it
-            if (!process.WaitForExit(60000))
+            bool exited = process.WaitForExit(60000);
+            if (!exited)
             {
                 process.Kill();
             }
+            Assert.True(exited, "the launcher did not exit");
             Assert.Equal(0, process.ExitCode);
             string output = process.StandardOutput.ReadToEnd();
             return output.Trim();
